@@ -180,7 +180,7 @@ namespace SAPAddin
                 
                 if (tybe == "E")
                 {
-                    string msg_txt = function.GetString("MESSAGE");
+                    string msg_txt = e_return.GetString("MESSAGE");
                     var res = new StoreOutResult { resFlag = 2147745797, errMsg = msg_txt };
                     return res.ToJson();
                 }
