@@ -310,13 +310,7 @@ namespace SAP.Middleware.Connector
 
         public IRfcStructure GetStructure(string name)
         {
-            RfcStructure structure;
-            if (!structures.TryGetValue(name, out structure))
-            {
-                structure = new RfcStructure();
-                structures[name] = structure;
-            }
-            return structure;
+            return Part(structures, name);
         }
 
         // The flag changes nothing here: the structure returned is the function's own.
@@ -327,13 +321,19 @@ namespace SAP.Middleware.Connector
 
         public IRfcTable GetTable(string name)
         {
-            RfcTable table;
-            if (!tables.TryGetValue(name, out table))
+            return Part(tables, name);
+        }
+
+        // A structure or table is made empty on first use.
+        private static T Part<T>(Dictionary<string, T> parts, string name) where T : new()
+        {
+            T part;
+            if (!parts.TryGetValue(name, out part))
             {
-                table = new RfcTable();
-                tables[name] = table;
+                part = new T();
+                parts[name] = part;
             }
-            return table;
+            return part;
         }
 
         public void Invoke(RfcDestination destination)
@@ -355,11 +355,11 @@ namespace SAP.Middleware.Connector
             {
                 if (part.Value is JObject)
                 {
-                    ((RfcStructure)GetStructure(part.Name)).Load((JObject)part.Value);
+                    Part(structures, part.Name).Load((JObject)part.Value);
                 }
                 else if (part.Value is JArray)
                 {
-                    ((RfcTable)GetTable(part.Name)).Load((JArray)part.Value);
+                    Part(tables, part.Name).Load((JArray)part.Value);
                 }
                 else
                 {
