@@ -1670,7 +1670,7 @@ try{
                             Row.SetValue("PREIS", "0.00");
                         }
                         Row.SetValue("VGE01", "H");
-                        Row.SetValue("VGW01", Convert.ToDouble(String.Format("{0:f3}", dicitem["manufactoryhour"] as string)));
+                        Row.SetValue("VGW01", Convert.ToDouble(String.Format("{0:f3}", dicitem["manufactoryhour"])));
                         Table_Item.Insert(Row);
                     }
                 }

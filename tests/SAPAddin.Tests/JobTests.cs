@@ -20,6 +20,10 @@ namespace SAPAddin.Tests
             string res = erp.GetMaterialInventory("100200300");
             Sent("ZMES_MAT_STOCK_INFO", "{'I_MATNR':'100200300','I_WERKS':'CY01','I_FLAG':''}");
             Same("{'commoditycode':'','cargocode':'','quantity':15.5,'nLength':0,'resFlag':0,'errMsg':''}", Result(res));
+
+            // An "E" in E_RETURN gives SAP's own message.
+            Answer("ZMES_MAT_STOCK_INFO", "{'E_RETURN':{'TYPE':'E','MESSAGE':'material 9 unknown'}}");
+            Same("{'commoditycode':'','cargocode':'','quantity':0.0,'nLength':0,'resFlag':2147745797,'errMsg':'material 9 unknown'}", Result(erp.GetMaterialInventory("9")));
         }
 
         [Fact]
@@ -204,11 +208,12 @@ namespace SAPAddin.Tests
             Same("{'resFlag':0,'errMsg':'BOM saved'}", Result(res));
         }
 
-        // Work center GWX-001 is outsourced (ZP02 with a price), any other ordinary (ZP01).
+        // Work center GWX-001 is outsourced (ZP02 with a price), any other ordinary (ZP01); a numeric
+        // hour is rounded to three decimals.
         [Fact]
         public void MaintainCappRoutes()
         {
-            string res = erp.MaintainCappRoutes("{'sapHeader':{'materialno':'100200300','creationdate':'2026-12-14'},'sapItem':[{'l_indexno':'0010','wcno':'GWX-001','processname':'Paint','processprice':12.5,'manufactoryhour':'1.5'},{'l_indexno':'0020','wcno':'WC-01','processname':'Test','manufactoryhour':'2'}]}");
+            string res = erp.MaintainCappRoutes("{'sapHeader':{'materialno':'100200300','creationdate':'2026-12-14'},'sapItem':[{'l_indexno':'0010','wcno':'GWX-001','processname':'Paint','processprice':12.5,'manufactoryhour':'1.5'},{'l_indexno':'0020','wcno':'WC-01','processname':'Test','manufactoryhour':2.0004}]}");
             Sent("ZMES_ROUTING_CREATE", "{'I_HEADER':{'MATNR':'100200300','WERKS':'CY01','DATUV':'2026-12-14'},'T_OPERATION':[{'VORNR':'0010','ARBPL':'GWX-001','LTXA1':'Paint','STEUS':'ZP02','WAERS':'CNY','PREIS':'12.50','VGE01':'H','VGW01':'1.5'},"
                 + "{'VORNR':'0020','ARBPL':'WC-01','LTXA1':'Test','STEUS':'ZP01','WAERS':'','PREIS':'0.00','VGE01':'H','VGW01':'2'}]}");
             Same("{'resFlag':0,'errMsg':'routing created'}", Result(res));

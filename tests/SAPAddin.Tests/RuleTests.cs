@@ -44,13 +44,6 @@ namespace SAPAddin.Tests
         }
 
         [Fact]
-        public void ErrorAnswerGivesSapMessage()
-        {
-            Answer("ZMES_MAT_STOCK_INFO", "{'E_RETURN':{'TYPE':'E','MESSAGE':'material 9 unknown'}}");
-            Same("{'commoditycode':'','cargocode':'','quantity':0.0,'nLength':0,'resFlag':2147745797,'errMsg':'material 9 unknown'}", Result(erp.GetMaterialInventory("9")));
-        }
-
-        [Fact]
         public void MissingKeyGivesError()
         {
             var res = Result(erp.ReleaseProductOrder("{'ORDER':'1000123'}"));
