@@ -176,9 +176,9 @@ namespace SAPAddin
                 function.SetValue("I_FLAG", "");
                 function.Invoke(dest);
                 SAP.Middleware.Connector.IRfcStructure e_return = function.GetStructure("E_RETURN");
-                string tybe = e_return.GetString("TYPE");
+                string type = e_return.GetString("TYPE");
                 
-                if (tybe == "E")
+                if (type == "E")
                 {
                     string msg_txt = e_return.GetString("MESSAGE");
                     var res = new StoreOutResult { resFlag = 2147745797, errMsg = msg_txt };
@@ -195,7 +195,6 @@ namespace SAPAddin
                     for (int i = 0; i < Table_Export.RowCount; i++)
                     {
                         Table_Export.CurrentIndex = i;
-                        string rownumber = Table_Export.GetString("MATNR");
                         total += Table_Export.GetDouble("LABST");
                     }
                     res.quantity = total;
