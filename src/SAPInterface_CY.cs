@@ -517,7 +517,7 @@ namespace SAPAddin
                 JavaScriptSerializer js = new JavaScriptSerializer();
                 // The request keys are copied into a case-insensitive dictionary, so "confNo" and
                 // "CONFNO" are read alike.
-                objFun.dic = new Dictionary<string, object>(js.Deserialize<Dictionary<string, object>>(strImport), StringComparer.OrdinalIgnoreCase); ;
+                objFun.dic = new Dictionary<string, object>(js.Deserialize<Dictionary<string, object>>(strImport), StringComparer.OrdinalIgnoreCase);
 
                 SAP.Middleware.Connector.RfcDestination dest = RegisterRfc("DEV");
                 SAP.Middleware.Connector.RfcRepository repo = dest.Repository;
@@ -765,7 +765,6 @@ namespace SAPAddin
         public string GetProcessMaterialList(string strPcOrder)
         {            
             try {
-                DicFunc objFun = new DicFunc();
                 JavaScriptSerializer js = new JavaScriptSerializer();
                 Dictionary<string, object> dic = js.Deserialize<Dictionary<string, object>>(strPcOrder);
                 // "PO" selects which material table is returned further down. If the key is
@@ -873,7 +872,6 @@ namespace SAPAddin
         public string GetProcessMaterialListFromMO(string strPcOrder)
         {
             try {
-                DicFunc objFun = new DicFunc();
                 JavaScriptSerializer js = new JavaScriptSerializer();
                 Dictionary<string, object> dic = js.Deserialize<Dictionary<string, object>>(strPcOrder);
                 string po = dic["PO"] as string;
@@ -884,7 +882,7 @@ namespace SAPAddin
                     SAP.Middleware.Connector.RfcDestination dest = RegisterRfc("DEV");
                     SAP.Middleware.Connector.RfcRepository repo = dest.Repository;
                     function = repo.CreateFunction("ZFM_FOR_MES_I006");
-                    function.SetValue("IV_AUFNR", dic["PO"] as string);
+                    function.SetValue("IV_AUFNR", po);
                     function.Invoke(dest);
                 }
                 catch (Exception ex)
@@ -1334,13 +1332,12 @@ namespace SAPAddin
                 SAP.Middleware.Connector.IRfcFunction function = repo.CreateFunction("ZFM_FOR_MES_I017");
                 function.SetValue("IV_AUFNR", sapmo);
                 function.Invoke(dest);
-                string Ev_Message = function.GetString("EV_MESSAGE");
+                string eMsg = function.GetString("EV_MESSAGE");
                 string eType = function.GetString("EV_TYPE");
                 // On success the message is always empty, even when the ERP sent one.
                 if (eType == "E")
                 {
-                    string msgTxt = Ev_Message;  //EV_MESSAGE
-                    var rst = new Result { resFlag = 2147745797, errMsg = msgTxt };
+                    var rst = new Result { resFlag = 2147745797, errMsg = eMsg };
                     return rst.ToJson();
                 }
                 var restmp = new Result { resFlag = 0, errMsg = "" };
